@@ -8,6 +8,8 @@ using MelonLoader;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
+[assembly: MelonInfo(typeof(SaveSlotNames.Plugin), "Save Slot Names", "1.3.0", "Save Slot Names")]
+
 namespace SaveSlotNames
 {
     public class Plugin : MelonMod
