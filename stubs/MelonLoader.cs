@@ -14,13 +14,11 @@ namespace MelonLoader
     {
         public MelonInfoAttribute(Type type, string name, string version, string author)
         {
-            SystemType = type; Name = name; Version = version; Author = author;
+            SystemType = type; Name = name;
         }
 
         public Type SystemType { get; }
         public string Name { get; }
-        public string Version { get; }
-        public string Author { get; }
     }
 
     public abstract class MelonMod
