@@ -319,7 +319,7 @@ namespace SaveSlotNames
                     if (!lo.Contains("slot") && !lo.Contains("save") && !lo.Contains("load")) continue;
                     List<Component> live = Live(t);
                     if (live.Count == 0) continue;
-                    IEnumerable<string> names = t.GetMembers(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly)
+                    IEnumerable<string> names = t.GetMembers(All | BindingFlags.DeclaredOnly)
                         .Where(m => m is FieldInfo || m is PropertyInfo).Select(m => m.Name)
                         .Where(n => !n.StartsWith("NativeFieldInfoPtr") && !n.StartsWith("NativeMethodInfoPtr")).Take(40);
                     LoggerInstance.Msg(t.Name + " x" + live.Count + " [" + string.Join(", ", names) + "]");
