@@ -34,7 +34,7 @@ namespace SaveSlotNames
         private float _dumpAt = 8f;
         private string _editText = "";
         private string _editKey;
-        private Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppStructArray<Vector3> _corners;
+        private Il2CppStructArray<Vector3> _corners;
         private bool _legacyBad;
         private GUIStyle _tf;
         private GUIStyle _hint;
@@ -78,7 +78,7 @@ namespace SaveSlotNames
                     catch { }
                 }
             }
-            _corners = new Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppStructArray<Vector3>(4);
+            _corners = new Il2CppStructArray<Vector3>(4);
             LoggerInstance.Msg("Save Slot Names 1.3.0 loaded (" + _names.Count + " saved names).");
         }
 
