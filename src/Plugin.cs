@@ -218,22 +218,17 @@ namespace SaveSlotNames
         private void Rescan()
         {
             List<KeyValuePair<Type, List<Component>>> found = new List<KeyValuePair<Type, List<Component>>>();
-            string sig;
-            IEnumerable<KeyValuePair<Type, List<Component>>> scan;
-            List<KeyValuePair<Component, string>> keys;
-            List<Slot> slots;
-
             foreach (Type t in Candidates())
             {
                 List<Component> live = Live(t);
                 if (live.Count > 0) found.Add(new KeyValuePair<Type, List<Component>>(t, live));
             }
-            sig = string.Join(", ", found.Select(f => f.Key.Name + "x" + f.Value.Count));
+            string sig = string.Join(", ", found.Select(f => f.Key.Name + "x" + f.Value.Count));
             // Logged only when the set of found types or their counts changes, not on every
             // half-second scan.
             if (sig != _lastSig) { _lastSig = sig; LoggerInstance.Msg("Slot-like UI on screen: " + (sig.Length == 0 ? "(none)" : sig)); }
 
-            scan = found;
+            IEnumerable<KeyValuePair<Type, List<Component>>> scan = found;
             // With no pinned type name, types named like save menus are preferred; otherwise only
             // types with at least two live instances are kept.
             if (_pinType.Value.Trim().Length == 0)
@@ -242,7 +237,7 @@ namespace SaveSlotNames
                 scan = named.Count > 0 ? named : found.Where(f => f.Value.Count >= 2).ToList();
             }
 
-            keys = new List<KeyValuePair<Component, string>>();
+            List<KeyValuePair<Component, string>> keys = new List<KeyValuePair<Component, string>>();
             foreach (KeyValuePair<Type, List<Component>> tc in scan)
             {
                 foreach (Component c in tc.Value)
@@ -262,7 +257,7 @@ namespace SaveSlotNames
                     keys.Add(new KeyValuePair<Component, string>(c, tc.Key.Name + "|" + key));
                 }
             }
-            slots = new List<Slot>();
+            List<Slot> slots = new List<Slot>();
             foreach (KeyValuePair<Component, string> kv in keys)
             {
                 Component c = kv.Key;
