@@ -86,7 +86,7 @@ namespace SaveSlotNames
         {
             // Menus build asynchronously, so the dump waits 8 seconds of real time after each
             // scene load.
-            _dumpAt = Time.unscaledTime + 8f; // defer: menus build async
+            _dumpAt = Time.unscaledTime + 8f;
             LoggerInstance.Msg("Scene loaded: " + sceneName);
         }
 
